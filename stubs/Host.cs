@@ -44,7 +44,7 @@ namespace Host
 			DataBase = new DataBase(a_strDataBaseFolder);
 			BuildSampleDatabase();
 			FileFormats.Add(new TextFileFormat("CustomWINS", "Text files, per object", false, ObjectType.File, DataBase));
-			FileFormats.Add(new TextFileFormat("CustomAll", "Text files, whole database", true, ObjectType.DataObject, DataBase));
+			FileFormats.Add(new TextFileFormat("CustomAll", "Text files, whole database", true, ObjectType.Project, DataBase));
 
 			Text = "Data logging (stand-in host)";
 			ClientSize = new System.Drawing.Size(420, 480);

@@ -38,14 +38,35 @@ namespace Export.Tests
 		/// Writes the given sections into the application's and the database's config files,
 		/// then starts the host: window, plug-ins, database build.
 		/// </summary>
-		protected void Start(string a_strAppConfig = "", string a_strDataBaseConfig = "")
+		protected void Start(string a_strAppConfig = null, string a_strDataBaseConfig = null)
 		{
-			File.WriteAllText(Path.Combine(ConfigFile.ApplicationFolder, "Config.xml"), "<Config>" + a_strAppConfig + "</Config>");
-			File.WriteAllText(Path.Combine(DataBaseFolder, "Config.xml"), "<Config>" + a_strDataBaseConfig + "</Config>");
+			if (a_strAppConfig != null)
+			{
+				File.WriteAllText(Path.Combine(ConfigFile.ApplicationFolder, "Config.xml"), "<Config>" + a_strAppConfig + "</Config>");
+			}
+			if (a_strDataBaseConfig != null)
+			{
+				File.WriteAllText(Path.Combine(DataBaseFolder, "Config.xml"), "<Config>" + a_strDataBaseConfig + "</Config>");
+			}
 			Host = new HostForm(DataBaseFolder);
 			Host.Show();
 			Host.LoadPlugIns(typeof(ExportInterface).Assembly.Location);
 			Host.DataBase.Build();
+		}
+
+		/// <summary>
+		/// Closes the plug-ins' forms and the host, which ends the plug-ins.
+		/// </summary>
+		protected void Close()
+		{
+			Answering(DialogResult.Yes, delegate
+			{
+				foreach (Form frmOpen in Application.OpenForms.Cast<Form>().Where(f => f != Host).ToList())
+				{
+					frmOpen.Close();
+				}
+				Host.Close();
+			});
 		}
 
 		/// <summary>
@@ -173,14 +194,7 @@ namespace Export.Tests
 		{
 			if (Host != null)
 			{
-				Answering(DialogResult.Yes, delegate
-				{
-					foreach (Form frmOpen in Application.OpenForms.Cast<Form>().Where(f => f != Host).ToList())
-					{
-						frmOpen.Close();
-					}
-					Host.Close();
-				});
+				Close();
 			}
 			try { Directory.Delete(Folder, true); } catch (IOException) { }
 		}
