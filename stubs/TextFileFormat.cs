@@ -11,6 +11,7 @@ using System.Xml;
 using DalleRex.CommonData;
 using DalleRex.DataBaseLibrary;
 using DalleRex.PlugIn;
+using Valmebex.Utilities;
 
 namespace Host
 {
@@ -121,8 +122,16 @@ namespace Host
 			Write(a_objInfo.currentPWObject, a_objLoggingFunction, a_objInfo.StartTime, a_objInfo.FinishTime, true);
 		}
 
+		/// <summary>
+		/// Exports the whole tree to the automatic export's folder and encoding, which it reads
+		/// from the database's config file.
+		/// </summary>
 		public void ExportAll(PWObject a_objRoot, object a_objPlugIn)
 		{
+			ConfigFile objConfigFile = new ConfigFile(m_objDataBase.DataBaseLocation);
+			OutputPath = objConfigFile.GetString("AutoExport", "path", OutputPath);
+			TextEncoding = Encoding.GetEncoding(objConfigFile.GetString("AutoExport", "encoding", TextEncoding.HeaderName));
+			Directory.CreateDirectory(OutputPath);
 			ExportObject(a_objRoot, a_objPlugIn as IPlugBI);
 		}
 
