@@ -529,7 +529,6 @@ namespace DalleRex.Export
 							}
 						}
 					}
-					break;
 				}
 			}
 

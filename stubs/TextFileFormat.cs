@@ -94,6 +94,14 @@ namespace Host
 		/// </summary>
 		public int ExportObject(PWObject a_objPWObject, IPlugBI a_objPlugIn)
 		{
+			if (CanExportAll && a_objPlugIn != null && a_objPlugIn.PlugID == "AutoExport")
+			{
+				// a whole-database format takes the automatic export's folder and encoding itself
+				ConfigFile objConfigFile = new ConfigFile(m_objDataBase.DataBaseLocation);
+				OutputPath = objConfigFile.GetString("AutoExport", "path", OutputPath);
+				TextEncoding = Encoding.GetEncoding(objConfigFile.GetString("AutoExport", "encoding", TextEncoding.HeaderName));
+				Directory.CreateDirectory(OutputPath);
+			}
 			int intFiles = 0;
 			a_objPWObject.RecurseObjects(delegate(PWObject objPWObject, object objData)
 			{
@@ -122,16 +130,8 @@ namespace Host
 			Write(a_objInfo.currentPWObject, a_objLoggingFunction, a_objInfo.StartTime, a_objInfo.FinishTime, true);
 		}
 
-		/// <summary>
-		/// Exports the whole tree to the automatic export's folder and encoding, which it reads
-		/// from the database's config file.
-		/// </summary>
 		public void ExportAll(PWObject a_objRoot, object a_objPlugIn)
 		{
-			ConfigFile objConfigFile = new ConfigFile(m_objDataBase.DataBaseLocation);
-			OutputPath = objConfigFile.GetString("AutoExport", "path", OutputPath);
-			TextEncoding = Encoding.GetEncoding(objConfigFile.GetString("AutoExport", "encoding", TextEncoding.HeaderName));
-			Directory.CreateDirectory(OutputPath);
 			ExportObject(a_objRoot, a_objPlugIn as IPlugBI);
 		}
 
