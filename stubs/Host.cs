@@ -113,7 +113,7 @@ namespace Host
 		{
 			foreach (PWObject objChild in a_objPWObject.Children)
 			{
-				TreeNode objNode = a_objNodes.Add(objChild.Name + " (" + objChild.DataObjectType + ")");
+				TreeNode objNode = a_objNodes.Add(objChild.Name);
 				objNode.Tag = objChild;
 				AddNodes(objNode.Nodes, objChild);
 			}
@@ -125,15 +125,14 @@ namespace Host
 		}
 
 		/// <summary>
-		/// Logs a reading one interval after the object's last one, or now.
+		/// Logs a reading one interval after the last one of an object with readings.
 		/// </summary>
 		public void LogReading(PWObject a_objPWObject)
 		{
-			if (a_objPWObject != null)
+			LoggingFunction objLoggingFunction = a_objPWObject != null ? DataBase.GetLoggedData(a_objPWObject) : null;
+			if (objLoggingFunction != null)
 			{
-				LoggingFunction objLoggingFunction = DataBase.GetLoggedData(a_objPWObject);
-				DateTime dtTime = objLoggingFunction != null ? objLoggingFunction.DataFinish.Add(objLoggingFunction.DataInterval) : DateTime.Now;
-				DataBase.LogReading(a_objPWObject, dtTime, Math.Round(m_objRandom.NextDouble() * 100, 2));
+				DataBase.LogReading(a_objPWObject, objLoggingFunction.DataFinish.Add(objLoggingFunction.DataInterval), Math.Round(m_objRandom.NextDouble() * 100, 2));
 			}
 		}
 
