@@ -34,9 +34,7 @@ namespace Export.Tests
 
 		private XmlElement SavedSection()
 		{
-			XmlDocument xmlConfig = new XmlDocument();
-			xmlConfig.Load(Path.Combine(DataBaseFolder, "Config.xml"));
-			return xmlConfig.DocumentElement["AutoExport"];
+			return ConfigElement(DataBaseFolder, "/Config/AutoExport");
 		}
 
 		private AutoExportInterface Auto
@@ -153,9 +151,7 @@ namespace Export.Tests
 			AutoExportForm frmAuto = OpenAuto();
 			string strTime = DateTime.Now.AddHours(1).ToString("T");
 			Answering(DialogResult.OK, () => Click(frmAuto, "btnAdvanced"), f => { ((CheckBox)f.Controls["chkTimer"]).Checked = true; f.Controls["txtTime"].Text = strTime; });
-			XmlDocument xmlConfig = new XmlDocument();
-			xmlConfig.Load(Path.Combine(Valmebex.Utilities.ConfigFile.ApplicationFolder, "Config.xml"));
-			Assert.Equal(strTime, ((XmlElement)xmlConfig.SelectSingleNode("/Config/Export/CustomWINS")).GetAttribute("TimeOfExport"));
+			Assert.Equal(strTime, ConfigElement(Valmebex.Utilities.ConfigFile.ApplicationFolder, "/Config/Export/CustomWINS").GetAttribute("TimeOfExport"));
 			Assert.NotNull(Get<System.Threading.Timer>(Auto, "m_autoExportTimer"));
 		}
 

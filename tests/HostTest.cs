@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using DalleRex.CommonData;
 using DalleRex.Export;
 using DalleRex.PlugIn;
@@ -182,6 +183,16 @@ namespace Export.Tests
 				Thread.Sleep(50);
 			}
 			return a_objCondition();
+		}
+
+		/// <summary>
+		/// The element at the path in the config file of the folder.
+		/// </summary>
+		protected static XmlElement ConfigElement(string a_strFolder, string a_strPath)
+		{
+			XmlDocument xmlConfig = new XmlDocument();
+			xmlConfig.Load(Path.Combine(a_strFolder, "Config.xml"));
+			return (XmlElement)xmlConfig.SelectSingleNode(a_strPath);
 		}
 
 		protected string[] Lines(string a_strFile)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
-using System.Xml;
 using DalleRex.CommonData;
 using DalleRex.Export;
 using DalleRex.PlugIn;
@@ -32,7 +31,7 @@ namespace Export.Tests
 
 		private static string[] Formats(Form a_frmForm)
 		{
-			return ((ComboBox)Get<ComboBox>(a_frmForm, "cmbNative")).Items.Cast<IPlugInFileFormat>().Select(f => f.FormatID).ToArray();
+			return Get<ComboBox>(a_frmForm, "cmbNative").Items.Cast<IPlugInFileFormat>().Select(f => f.FormatID).ToArray();
 		}
 
 		private static void Export(Form a_frmForm, params string[] a_astrMessages)
@@ -101,9 +100,7 @@ namespace Export.Tests
 			ExportDataForm frmExport = OpenOn("File 1");
 			Answering(DialogResult.OK, () => Click(frmExport, "btnAdvanced"), f => f.Controls["txtSeparator"].Text = ";");
 			Answering(DialogResult.Cancel, () => Click(frmExport, "btnAdvanced"), f => f.Controls["txtSeparator"].Text = "|");
-			XmlDocument xmlConfig = new XmlDocument();
-			xmlConfig.Load(Path.Combine(Valmebex.Utilities.ConfigFile.ApplicationFolder, "Config.xml"));
-			Assert.Equal(";", ((XmlElement)xmlConfig.SelectSingleNode("//CustomWINS")).GetAttribute("separator"));
+			Assert.Equal(";", ConfigElement(Valmebex.Utilities.ConfigFile.ApplicationFolder, "/Config/Export/CustomWINS").GetAttribute("separator"));
 		}
 
 		[Fact]
