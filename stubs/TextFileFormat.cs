@@ -89,7 +89,8 @@ namespace Host
 
 		/// <summary>
 		/// Writes the file of every object with readings in the object's tree (only the selected
-		/// span when one is set; appended for FileAction.New), or deletes it for FileAction.Delete.
+		/// span when one is set, all of it for FileAction.Rename; appended for FileAction.New), or
+		/// deletes it for FileAction.Delete.
 		/// Returns the number of files written.
 		/// </summary>
 		public int ExportObject(PWObject a_objPWObject, IPlugBI a_objPlugIn)
@@ -112,7 +113,7 @@ namespace Host
 				}
 				else if (objLoggingFunction != null)
 				{
-					bool blnSelected = objPWObject.SelectedDataStart != DateTime.MinValue || objPWObject.SelectedDataEnd != DateTime.MinValue;
+					bool blnSelected = FileActionProperty != FileAction.Rename && (objPWObject.SelectedDataStart != DateTime.MinValue || objPWObject.SelectedDataEnd != DateTime.MinValue);
 					Write(objPWObject, objLoggingFunction, blnSelected ? objPWObject.SelectedDataStart : DateTime.MinValue,
 						blnSelected ? objPWObject.SelectedDataEnd : DateTime.MaxValue, FileActionProperty == FileAction.New);
 					intFiles++;
@@ -155,7 +156,15 @@ namespace Host
 		{
 			a_xmlSettings.SetAttribute("separator", Separator);
 			a_xmlSettings.SetAttribute("UsesExportTimer", UsesExportTimer.ToString());
-			a_xmlSettings.SetAttribute("TimeOfExport", TimeOfExport);
+			// an empty time is left out: the automatic exporter reads any TimeOfExport it finds as a time
+			if (TimeOfExport.Length > 0)
+			{
+				a_xmlSettings.SetAttribute("TimeOfExport", TimeOfExport);
+			}
+			else
+			{
+				a_xmlSettings.RemoveAttribute("TimeOfExport");
+			}
 		}
 
 		/// <summary>

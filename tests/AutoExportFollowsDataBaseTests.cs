@@ -81,8 +81,10 @@ namespace Export.Tests
 
 			Close();
 			Start(null, AutoExport("CustomAll", true, Site1));
+			Log("Flow", T, 5);
+			Assert.True(WaitFor(() => Lines("Flow.csv").Length == 1));
 			Host.DataBase.Rename(Find("Flow"), "Flow 2");
-			Assert.Equal(4, Lines("Flow 2.csv").Length);
+			Assert.Equal(5, Lines("Flow 2.csv").Length);
 		}
 
 		[Fact]

@@ -85,7 +85,9 @@ namespace Export.Tests
 			Assert.Equal(2, Get<ProgressBar>(frmExport, "prgBar").Maximum);
 			Assert.Equal(new[] { "2026-12-01T00:00:00,40", "2026-12-01T00:15:00,41", "2026-12-01T00:30:00,42", "2026-12-01T00:45:00,43" }, Lines("File 1.csv"));
 			Assert.Equal(new byte[] { 0xFF, 0xFE }, File.ReadAllBytes(Path.Combine(Out, "File 2.csv")).Take(2));
-			frmExport.Close();
+
+			Close();
+			Start();
 
 			Export(OpenOn("File 1"), "1 file exported");
 			OpenForm<ExportDataForm>().Close();
@@ -108,6 +110,7 @@ namespace Export.Tests
 		{
 			Start("<Export path=\"\" />");
 			ClickMenu(Resource("srExportData"));
+			Assert.False(Get<Button>(OpenForm<ExportDataForm>(), "btnAdvanced").Enabled);
 			Export(OpenForm<ExportDataForm>(), Resource("srNoRangesSelected"));
 			Export(OpenOn("Project"), Resource("srError") + ": " + Resource("srLocationsEmpty"));
 			Assert.False(Directory.Exists(Out));
