@@ -182,9 +182,16 @@ namespace DalleRex.DataBaseLibrary
 
 		public static bool ContainsLoggingFunctions(PWObject a_objPWObject, IHostBI a_objHost)
 		{
-			DataBase objDataBase = a_objHost.GetAppInfo().Database as DataBase;
+			return (a_objHost.GetAppInfo().Database as DataBase).ContainsLoggingFunctions(a_objPWObject);
+		}
+
+		/// <summary>
+		/// Whether the object or one of its descendants has readings.
+		/// </summary>
+		public bool ContainsLoggingFunctions(PWObject a_objPWObject)
+		{
 			return a_objPWObject.RecurseObjects(delegate(PWObject objPWObject, object objData)
-				{ return objDataBase.GetLoggedData(objPWObject) != null ? objPWObject : null; }, null) != null;
+				{ return GetLoggedData(objPWObject) != null ? objPWObject : null; }, null) != null;
 		}
 
 		public static PWObject GetAssociatedSite(PWObject a_objPWObject)

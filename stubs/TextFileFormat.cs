@@ -49,14 +49,9 @@ namespace Host
 		public bool UseTimer { get { return UsesExportTimer; } }
 		public string ExportTime { get { return TimeOfExport; } }
 
-		private PWObject HasReadings(PWObject a_objPWObject, object a_objData)
-		{
-			return m_objDataBase.GetLoggedData(a_objPWObject) != null ? a_objPWObject : null;
-		}
-
 		public bool CanExport(PWObject a_objPWObject)
 		{
-			return a_objPWObject.RecurseObjects(HasReadings, null) != null;
+			return m_objDataBase.ContainsLoggingFunctions(a_objPWObject);
 		}
 
 		private string FileName(PWObject a_objPWObject)
