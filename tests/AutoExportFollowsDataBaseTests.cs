@@ -12,16 +12,10 @@ namespace Export.Tests
 	public class AutoExportFollowsDataBaseTests : HostTest
 	{
 		private static readonly DateTime T = new DateTime(2026, 12, 1, 1, 0, 0);
-		private const string Site1 = "<AutoExportObject type=\"Site\" description=\"Site 1\" />";
 
 		private void Log(string a_strObject, DateTime a_dtTime, double a_dblValue)
 		{
 			Host.DataBase.LogReading(Find(a_strObject), a_dtTime, a_dblValue);
-		}
-
-		private AutoExportInterface Auto
-		{
-			get { return PlugIn<AutoExportInterface>(); }
 		}
 
 		[Fact]

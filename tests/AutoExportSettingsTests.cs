@@ -14,8 +14,6 @@ namespace Export.Tests
 {
 	public class AutoExportSettingsTests : HostTest
 	{
-		private const string Site1 = "<AutoExportObject type=\"Site\" description=\"Site 1\" />";
-
 		private string TimerAt(DateTime a_dtTime)
 		{
 			return "<Export><CustomWINS UsesExportTimer=\"True\" TimeOfExport=\"" + a_dtTime.ToString("T") + "\" /></Export>";
@@ -27,19 +25,9 @@ namespace Export.Tests
 			return OpenForm<AutoExportForm>();
 		}
 
-		private static string[] Listed(Form a_frmForm)
-		{
-			return Get<SampleGridControl>(a_frmForm, "samRange").Items.Cast<PWObject>().Select(o => o.Name).ToArray();
-		}
-
 		private XmlElement SavedSection()
 		{
 			return ConfigElement(DataBaseFolder, "/Config/AutoExport");
-		}
-
-		private AutoExportInterface Auto
-		{
-			get { return PlugIn<AutoExportInterface>(); }
 		}
 
 		private bool ThreadRuns

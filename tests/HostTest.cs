@@ -25,6 +25,8 @@ namespace Export.Tests
 		protected readonly string Folder = Path.Combine(Path.GetTempPath(), "export-test-" + Guid.NewGuid().ToString("N"));
 		protected HostForm Host;
 
+		protected const string Site1 = "<AutoExportObject type=\"Site\" description=\"Site 1\" />";
+
 		protected string DataBaseFolder { get { return Path.Combine(Folder, "database"); } }
 		protected string Out { get { return Path.Combine(Folder, "out"); } }
 
@@ -88,6 +90,11 @@ namespace Export.Tests
 			return Host.PlugIns.OfType<T>().Single();
 		}
 
+		protected AutoExportInterface Auto
+		{
+			get { return PlugIn<AutoExportInterface>(); }
+		}
+
 		protected void ClickMenu(string a_strText)
 		{
 			Host.Menu.MenuItems.Cast<MenuItem>().SelectMany(m => m.MenuItems.Cast<MenuItem>()).Single(m => m.Text == a_strText).PerformClick();
@@ -104,6 +111,14 @@ namespace Export.Tests
 				mnuItem.PerformClick();
 			}
 			return mnuItem != null;
+		}
+
+		/// <summary>
+		/// The names of the objects listed in the form's grid.
+		/// </summary>
+		protected static string[] Listed(Form a_frmForm)
+		{
+			return Get<SamRange.SampleGridControl>(a_frmForm, "samRange").Items.Cast<PWObject>().Select(o => o.Name).ToArray();
 		}
 
 		protected static T OpenForm<T>() where T : Form

@@ -24,11 +24,6 @@ namespace Export.Tests
 			return OpenForm<ExportDataForm>();
 		}
 
-		private static string[] Listed(Form a_frmForm)
-		{
-			return Get<SamRange.SampleGridControl>(a_frmForm, "samRange").Items.Cast<PWObject>().Select(o => o.Name).ToArray();
-		}
-
 		private static string[] Formats(Form a_frmForm)
 		{
 			return Get<ComboBox>(a_frmForm, "cmbNative").Items.Cast<IPlugInFileFormat>().Select(f => f.FormatID).ToArray();
