@@ -260,7 +260,11 @@ namespace DalleRex.Export
 
                 // Panel width is the measured pixel width of the text plus 4. Each read of this
                 // property builds a new panel and status bar.
-                m_objProgressStatusBarPanel.Width = (int)(m_objStatusBar.CreateGraphics().MeasureString(m_objProgressStatusBarPanel.Text, m_objStatusBar.Font).Width + 4);
+                using (Graphics objGraphics = m_objStatusBar.CreateGraphics())
+                {
+                    m_objProgressStatusBarPanel.Width = (int)(objGraphics.MeasureString(m_objProgressStatusBarPanel.Text, m_objStatusBar.Font).Width + 4);
+                }
+                m_objStatusBar.Dispose();
 
                 return new PWStatusBarPanel[] { m_objProgressStatusBarPanel };
             }
@@ -411,7 +415,7 @@ namespace DalleRex.Export
             {
                 if (!m_blnCloseAlreadyDisplayed)
                 {
-                    if (chkEnabled.Checked)
+                    if (m_objAutoExportInterface.Enabled)
                         l_eReturn = MessageBox.Show(resourceManager.GetString("srAutoExportDisabled"), resourceManager.GetString("srAutoExport"), MessageBoxButtons.YesNo);
                 }
                 else
@@ -647,7 +651,7 @@ namespace DalleRex.Export
                 }
             }
             // set the control states and the chkEnabled checkbox
-            CheckAutoExportOn(this.Enabled);
+            CheckAutoExportOn(m_objAutoExportInterface.Enabled);
             chkEnabled.Checked = m_objAutoExportInterface.Enabled;
 
             return arrFileFormats;

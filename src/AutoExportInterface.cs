@@ -384,7 +384,7 @@ namespace DalleRex.Export
 
 		private void objDatabase_OnRemovingPWObjectEventHandler(Object sender, PWObjectEventArgs e)
 		{
-			if (AllowedToProcessObject(e.PWObject, FileAction.Delete) && m_blnEnabled && m_objFileFormatPlugIn.CanExportAll)
+			if (AllowedToProcessObject(e.PWObject, FileAction.Delete) && m_blnEnabled && m_objFileFormatPlugIn != null && m_objFileFormatPlugIn.CanExportAll)
 			{
 				lock (this)
 				{
@@ -449,25 +449,27 @@ namespace DalleRex.Export
 
 				if (blnObjectFilter == true && DalleRex.DataBaseLibrary.DataBase.Initialising == false) 
 				{
+					FileAction enFileAction;
 					if (e.Update == true)
 					{
 						if (e.PWObject.Parent.DataObjectType >= ObjectType.Object && e.PWObject.Parent.DataObjectType <= ObjectType.LoggingStation)
 						{
-							m_objFileFormatPlugIn.FileActionProperty = FileAction.Rename;
+							enFileAction = FileAction.Rename;
 						}
 						else
 						{
-							m_objFileFormatPlugIn.FileActionProperty = FileAction.New;
+							enFileAction = FileAction.New;
 						}
 					}
 					else
 					{
-						m_objFileFormatPlugIn.FileActionProperty = FileAction.New;
+						enFileAction = FileAction.New;
 					}
 
 					DataBaseLibrary.ExportEventArgs exportArgs = new DataBaseLibrary.ExportEventArgs(e.m_NewData);
 
-					queueExport.Put(exportArgs);
+					// the action goes with the item, to be set when it is exported
+					queueExport.Put(new object[] { enFileAction, exportArgs });
 				}
 			}
 		}
@@ -591,10 +593,16 @@ namespace DalleRex.Export
 
 		public void StartExport(object data)
 		{
-			DataBaseLibrary.ExportEventArgs exportArgs = (DataBaseLibrary.ExportEventArgs)data;
+			object[] arlQueued = (object[])data;
+			DataBaseLibrary.ExportEventArgs exportArgs = (DataBaseLibrary.ExportEventArgs)arlQueued[1];
 
 			PWObject pwSite = m_objDatabase.FindObject(exportArgs.SiteName, ObjectType.Site, m_objDatabase.Manager.Root, true);
 			PWObject gsite = null;
+			// the site or object may have been renamed or removed since the data was queued
+			if (pwSite == null)
+			{
+				return;
+			}
 			if (pwSite.DataObjectType != ObjectType.Site)
 			{
 				gsite = pwSite.GetAssociatedSite() as PWObject;
@@ -605,9 +613,20 @@ namespace DalleRex.Export
 			}
 
 			PWObject pwLoggingStation = m_objDatabase.Manager.FindObject(exportArgs.FullDesc, DalleRex.CommonData.ObjectType.DataObject, gsite, true);
+			if (pwLoggingStation == null)
+			{
+				return;
+			}
 			LoggingFunction logfunc = m_objDatabase.GetLoggedData(pwLoggingStation);
 
-			StartExport(pwLoggingStation, logfunc, exportArgs.Start, exportArgs.Finish, false);
+			lock (this)
+			{
+				if (m_objFileFormatPlugIn != null)
+				{
+					m_objFileFormatPlugIn.FileActionProperty = (FileAction)arlQueued[0];
+				}
+				StartExport(pwLoggingStation, logfunc, exportArgs.Start, exportArgs.Finish, false);
+			}
 		}
 	
 		public void StartExport(PWObject a_objPWObject, LoggingFunction existingloggingFunction, DateTime newStart, DateTime newFinish, bool a_blnRenameUpdate)
@@ -918,6 +937,11 @@ namespace DalleRex.Export
 				if (autoExportData != null && !m_Exit)
 				{
 					StartExport(autoExportData);
+				}
+				else if (autoExportData != null)
+				{
+					// stopped or moved to the timer while waiting: the item stays queued
+					queueExport.Put(autoExportData);
 				}
 			} while (m_Exit == false);
 		}

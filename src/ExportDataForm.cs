@@ -24,7 +24,7 @@ namespace DalleRex.Export
 		/// <summary>
 		/// Filled once by GetExportPlugIns; stays null if no host command returns an ArgOut.
 		/// </summary>
-		private ArrayList m_arExportPlugIns;
+		private ArrayList m_arExportPlugIns = new ArrayList();
 
 		private System.Windows.Forms.Button btnExport;
 		private System.Windows.Forms.GroupBox groupBox1;
@@ -256,7 +256,11 @@ namespace DalleRex.Export
 				m_objProgressStatusBarPanel.Text = resourceManager.GetString("srDragDropExport");
 				// Width fits the measured text plus 4 pixels; the cast truncates, so 120.7 becomes
 				// 124.
-				m_objProgressStatusBarPanel.Width = (int)(objStatusBar.CreateGraphics().MeasureString(m_objProgressStatusBarPanel.Text, objStatusBar.Font).Width) + 4;
+				using (Graphics objGraphics = objStatusBar.CreateGraphics())
+				{
+					m_objProgressStatusBarPanel.Width = (int)(objGraphics.MeasureString(m_objProgressStatusBarPanel.Text, objStatusBar.Font).Width) + 4;
+				}
+				objStatusBar.Dispose();
 				return new PWStatusBarPanel[1] {m_objProgressStatusBarPanel}; 
 			}//get - StatusBarPanels
 		}//function - IPlugInForm.StatusBarPanels
@@ -423,9 +427,9 @@ namespace DalleRex.Export
 			InitControls();
 			SampleGridControl objSamRange = (SampleGridControl)sender;
 			btnExport.Enabled = objSamRange.Items.Count > 0;
-			// Runs after InitControls, so it replaces the per-format value set by
-			// cmbNative_SelectedIndexChanged during rebinding.
-			btnAdvanced.Enabled = objSamRange.Items.Count > 0;
+			// Runs after InitControls; a listed object and a selected format with advanced
+			// options are both needed.
+			btnAdvanced.Enabled = objSamRange.Items.Count > 0 && cmbNative.SelectedItem != null && (cmbNative.SelectedItem as IPlugInFileFormat).EnableAdvancedExportOptions;
 		}
 
 

@@ -95,19 +95,33 @@ namespace Export.Tests
 			Assert.True(WaitFor(() => Lines("Flow.csv").Length == 1));
 			Host.DataBase.Remove(Find("Flow"));
 			Assert.False(File.Exists(Path.Combine(Out, "Flow.csv")));
+
+			Close();
+			Start(null, AutoExport("None", true, Site1));
+			Host.DataBase.Remove(Find("Level"));
+			Log("Flow", T, 5);
 		}
 
 		[Fact]
 		public void TimerWritesTheQueuedReadingsAtTheTimeOfExport()
 		{
-			Start("<Export><CustomWINS UsesExportTimer=\"True\" TimeOfExport=\"" + DateTime.Now.AddSeconds(3).ToString("T") + "\" /></Export>",
-				AutoExport("CustomWINS", true, Site1));
+			Start(TimerAt(DateTime.Now.AddSeconds(3)), AutoExport("CustomWINS", true, Site1));
 			Log("Flow", T, 5);
 			Log("Level", T, 6);
 			Thread.Sleep(500);
 			Assert.False(Directory.Exists(Out));
 			Assert.True(WaitFor(() => Lines("Level.csv").Length == 1));
 			Assert.Equal(new[] { "2026-12-01T01:00:00,5" }, Lines("Flow.csv"));
+		}
+
+		[Fact]
+		public void ReadingsQueuedForTheTimerKeepTheirActionAndOutliveARemoval()
+		{
+			Start(TimerAt(DateTime.Now.AddSeconds(3)), AutoExport("CustomAll", true, Site1));
+			Log("Level", T, 6);
+			Log("Flow", T, 5);
+			Host.DataBase.Remove(Find("Level"));
+			Assert.True(WaitFor(() => Lines("Flow.csv").Length == 1));
 		}
 
 		[Fact]

@@ -14,11 +14,6 @@ namespace Export.Tests
 {
 	public class AutoExportSettingsTests : HostTest
 	{
-		private string TimerAt(DateTime a_dtTime)
-		{
-			return "<Export><CustomWINS UsesExportTimer=\"True\" TimeOfExport=\"" + a_dtTime.ToString("T") + "\" /></Export>";
-		}
-
 		private AutoExportForm OpenAuto()
 		{
 			ClickMenu(Resource("srAutoImportMenu"));
@@ -126,7 +121,7 @@ namespace Export.Tests
 			AutoExportForm frmAuto = OpenAuto();
 			Get<CheckBox>(frmAuto, "chkEnabled").Checked = false;
 			Assert.Null(Get<ThreadMessageQueue<object>>(Auto, "queueExport").Get(false));
-			Click(frmAuto, "btnCancel");
+			Assert.Equal(new[] { Resource("srAutoExportDisabled") }, Answering(DialogResult.Yes, () => Click(frmAuto, "btnCancel")));
 			Assert.Empty(Auto.AutoExportObjects);
 			Assert.Empty(SavedSection().ChildNodes);
 			Assert.Equal("False", SavedSection().GetAttribute("enabled"));

@@ -80,6 +80,14 @@ namespace Export.Tests
 			return string.Format("<AutoExport path=\"{0}\" format=\"{1}\" encoding=\"utf-8\" enabled=\"{2}\">{3}</AutoExport>", Out, a_strFormat, a_blnEnabled, a_strItems);
 		}
 
+		/// <summary>
+		/// The application's Export section with the daily time of export at that time.
+		/// </summary>
+		protected static string TimerAt(DateTime a_dtTime)
+		{
+			return "<Export><CustomWINS UsesExportTimer=\"True\" TimeOfExport=\"" + a_dtTime.ToString("T") + "\" /></Export>";
+		}
+
 		protected PWObject Find(string a_strName)
 		{
 			return Host.DataBase.RootPWObject.RecurseObjects((o, d) => o.Name == a_strName ? o : null, null);

@@ -107,6 +107,8 @@ namespace Export.Tests
 			ClickMenu(Resource("srExportData"));
 			Assert.False(Get<Button>(OpenForm<ExportDataForm>(), "btnAdvanced").Enabled);
 			Export(OpenForm<ExportDataForm>(), Resource("srNoRangesSelected"));
+			Drop(OpenForm<ExportDataForm>(), "Site 1");
+			Assert.False(Get<Button>(OpenForm<ExportDataForm>(), "btnAdvanced").Enabled);
 			Export(OpenOn("Project"), Resource("srError") + ": " + Resource("srLocationsEmpty"));
 			Assert.False(Directory.Exists(Out));
 		}
