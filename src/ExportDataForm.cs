@@ -22,7 +22,7 @@ namespace DalleRex.Export
 	public class ExportDataForm : System.Windows.Forms.Form, IPlugInForm
 	{
 		/// <summary>
-		/// Filled once by GetExportPlugIns; stays null if no host command returns an ArgOut.
+		/// Filled once by GetExportPlugIns; stays empty if no host command returns an ArgOut.
 		/// </summary>
 		private ArrayList m_arExportPlugIns = new ArrayList();
 
