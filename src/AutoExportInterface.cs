@@ -943,6 +943,11 @@ namespace DalleRex.Export
 					// stopped or moved to the timer while waiting: the item stays queued
 					queueExport.Put(autoExportData);
 				}
+				else
+				{
+					// the queue was disposed by Term; an export still running then may have set m_Exit back
+					break;
+				}
 			} while (m_Exit == false);
 		}
 	}

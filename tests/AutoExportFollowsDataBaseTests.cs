@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -131,7 +132,13 @@ namespace Export.Tests
 			Thread objThread = Get<Thread>(Auto, "threadAutoExport");
 			AutoExportInterface objAuto = Auto;
 			objAuto.SetNewTime(DateTime.Now.AddHours(1));
-			Close();
+			lock (objAuto)
+			{
+				// the host closes while the worker holds a reading it has yet to export
+				Log("Flow", T, 5);
+				Assert.True(WaitFor(() => Get<Queue<object>>(Get<object>(objAuto, "queueExport"), "m_objQueue").Count == 0));
+				Close();
+			}
 			Assert.True(objThread.Join(5000));
 			Assert.Null(Get<Delegate>(Host.DataBase, "OnExportDataPostPWObjectCreationEventHandler"));
 			Assert.Null(Get<Delegate>(Host.DataBase, "OnRenamePWObjectEventHandler"));
