@@ -401,7 +401,7 @@ namespace DalleRex.Export
             {
                 ShowError(l_objException);
             }
-            Cursor.Current = l_objOldCursor; ;
+            Cursor.Current = l_objOldCursor;
         }
 
         private void AutoExportForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -474,7 +474,6 @@ namespace DalleRex.Export
 
         private void AutoExportForm_Closed(object sender, System.EventArgs e)
         {
-            IPlugBI objSite = ((IPlugInForm)this).SourcePlugIn;
         }
 
         private void btnCancel_Click(object sender, EventArgs e)
@@ -619,7 +618,7 @@ namespace DalleRex.Export
         {
             //	load the file formats from the AutoExport class, don't store the array - loads the
             //	file format plug in
-            ArrayList arlExportPlugIns = (m_objSourcePlugIn as AutoExportInterface).m_arlExportPlugIns;
+            ArrayList arlExportPlugIns = m_objAutoExportInterface.m_arlExportPlugIns;
             int l_nIndex = 0;
             // Each format is filled from the element under Export named after its FormatID, using
             // only the first match. Formats with no saved settings get the interface's path as

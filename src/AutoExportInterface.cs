@@ -285,7 +285,7 @@ namespace DalleRex.Export
 			{			
 
 				IPlugInFileFormat objFileFormatPlugIn = a_objFileFormatPlugIn as IPlugInFileFormat;
-				PWObject objSite = a_objPWObject.Parent as PWObject;
+				PWObject objSite = a_objPWObject.Parent;
 				ExportInfo objInfo = null;
 
 				//check for existing config.
@@ -389,7 +389,7 @@ namespace DalleRex.Export
 				lock (this)
 				{
 					m_objFileFormatPlugIn.FileActionProperty = FileAction.Delete;
-					PWObject pwObjectToExport = m_objDatabase.FindObject(e.PWObject.Name, e.PWObject.DataObjectType, e.PWObject.Parent as PWObject, false);
+					PWObject pwObjectToExport = m_objDatabase.FindObject(e.PWObject.Name, e.PWObject.DataObjectType, e.PWObject.Parent, false);
 				
 					if (pwObjectToExport != null)
 					{
@@ -510,10 +510,10 @@ namespace DalleRex.Export
 				}
 				else if (autoObject.ObjectType == ObjectType.Department || autoObject.ObjectType == ObjectType.LoggingStation)
 				{
-					PWObject pwObject = a_objPWObject as PWObject;
+					PWObject pwObject = a_objPWObject;
 					while (pwObject.Parent != null)
 					{
-						pwObject = pwObject.Parent as PWObject;
+						pwObject = pwObject.Parent;
 						if (pwObject.DataObjectType == ObjectType.Department)
 						{
 							if (pwObject.LongName == autoObject.Name)
@@ -573,7 +573,7 @@ namespace DalleRex.Export
 					}
 					else
 					{
-						arlSites.AddRange(GetSitesFromPWObject(objChild as PWObject));
+						arlSites.AddRange(GetSitesFromPWObject(objChild));
 					}
 				}
 			}
@@ -605,7 +605,7 @@ namespace DalleRex.Export
 			}
 			if (pwSite.DataObjectType != ObjectType.Site)
 			{
-				gsite = pwSite.GetAssociatedSite() as PWObject;
+				gsite = pwSite.GetAssociatedSite();
 			}
 			else
 			{
@@ -698,7 +698,7 @@ namespace DalleRex.Export
 								blnFound = true;
 								break;
 							}
-							objTempPWObject = objTempPWObject.Parent as PWObject;
+							objTempPWObject = objTempPWObject.Parent;
 							if (objTempPWObject == null)
 							{
 								break;

@@ -501,7 +501,7 @@ namespace DalleRex.Export
 
 			// get output path and advanced settings
 			ConfigFile objConfigFile = new ConfigFile();
-			XmlElement xmlExport = (XmlElement)objConfigFile.GetXMLElement(strRegistryExport);
+			XmlElement xmlExport = objConfigFile.GetXMLElement(strRegistryExport);
 			if (xmlExport == null)
 			{
 				// With no Export section yet, an empty element means every format falls back to
@@ -573,7 +573,7 @@ namespace DalleRex.Export
 			XmlElement xmlExport = objConfigFile.GetXMLElement(strRegistryExport);
 			if (xmlExport == null)
 			{
-				xmlExport = (XmlElement)objConfigFile.CreateElement(strRegistryExport);
+				xmlExport = objConfigFile.CreateElement(strRegistryExport);
 			}
 			XmlNodeList arNodeList = xmlExport.GetElementsByTagName(objExportPlugIn.FormatID);
 			XmlElement xmlFormatNode = (arNodeList.Count > 0) ? arNodeList[0] as XmlElement : null; 
