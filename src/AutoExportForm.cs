@@ -665,9 +665,9 @@ namespace DalleRex.Export
             {
                 PWObject l_objSite = null;
                 // get the site object
-                if (a_objPWObject.DataObjectType == ObjectType.eSite)
+                if (a_objPWObject.DataObjectType == ObjectType.Site)
                     l_objSite = a_objPWObject;
-                else if (a_objPWObject.DataObjectType > ObjectType.eSite)
+                else if (a_objPWObject.DataObjectType > ObjectType.Site)
                     l_objSite = DataBase.GetAssociatedSite(a_objPWObject);
                 if (l_objSite != null)
                 {

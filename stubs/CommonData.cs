@@ -17,7 +17,6 @@ namespace DalleRex.CommonData
 		Department = 2,
 		LoggingStation = 4,
 		Site = 8,
-		eSite = Site,
 		DataObject = 16,
 		EventData = 32,
 		Project = 64,
