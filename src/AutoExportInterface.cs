@@ -185,7 +185,7 @@ namespace DalleRex.Export
 
 				if (m_autoExportTimer != null)
 				{
-					m_autoExportTimer.Change(-1, -1);
+					m_autoExportTimer.Change(Timeout.Infinite, Timeout.Infinite);
 					m_autoExportTimer.Dispose();
 
 				}
@@ -593,8 +593,8 @@ namespace DalleRex.Export
 
 		public void StartExport(object data)
 		{
-			object[] arlQueued = (object[])data;
-			DataBaseLibrary.ExportEventArgs exportArgs = (DataBaseLibrary.ExportEventArgs)arlQueued[1];
+			object[] aQueued = (object[])data;
+			DataBaseLibrary.ExportEventArgs exportArgs = (DataBaseLibrary.ExportEventArgs)aQueued[1];
 
 			PWObject pwSite = m_objDatabase.FindObject(exportArgs.SiteName, ObjectType.Site, m_objDatabase.Manager.Root, true);
 			PWObject gsite = null;
@@ -612,20 +612,20 @@ namespace DalleRex.Export
 				gsite = pwSite;
 			}
 
-			PWObject pwLoggingStation = m_objDatabase.Manager.FindObject(exportArgs.FullDesc, DalleRex.CommonData.ObjectType.DataObject, gsite, true);
-			if (pwLoggingStation == null)
+			PWObject pwDataObject = m_objDatabase.Manager.FindObject(exportArgs.FullDesc, DalleRex.CommonData.ObjectType.DataObject, gsite, true);
+			if (pwDataObject == null)
 			{
 				return;
 			}
-			LoggingFunction logfunc = m_objDatabase.GetLoggedData(pwLoggingStation);
+			LoggingFunction logfunc = m_objDatabase.GetLoggedData(pwDataObject);
 
 			lock (this)
 			{
 				if (m_objFileFormatPlugIn != null)
 				{
-					m_objFileFormatPlugIn.FileActionProperty = (FileAction)arlQueued[0];
+					m_objFileFormatPlugIn.FileActionProperty = (FileAction)aQueued[0];
 				}
-				StartExport(pwLoggingStation, logfunc, exportArgs.Start, exportArgs.Finish, false);
+				StartExport(pwDataObject, logfunc, exportArgs.Start, exportArgs.Finish, false);
 			}
 		}
 	
